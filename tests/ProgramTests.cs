@@ -34,7 +34,7 @@ namespace 统计手机数据_一个月平均到一个星期.Tests
         /// </summary>
         private static string Run(string dir)
         {
-            string dll = Path.Combine(AppContext.BaseDirectory, "_________________.dll");
+            string dll = Path.Combine(AppContext.BaseDirectory, "统计手机数据_一个月平均到一个星期.dll");
             ProcessStartInfo info = new ProcessStartInfo("script");
             info.ArgumentList.Add("-qec");
             info.ArgumentList.Add("dotnet \"" + dll + "\"");
