@@ -195,7 +195,7 @@ namespace 统计手机数据_一个月平均到一个星期
                             nRow[j.ToString()] = Convert.ToDouble(nRow[j.ToString()]) / Convert.ToDouble(dr[0]["5"]);
                         else nRow[j.ToString()] = 0;
                     }
-                    else if (j < 168)
+                    else if (j < n_hours)
                     {
                         if (Convert.ToInt32(dr[0]["6"]) > 0)
                             nRow[j.ToString()] = Convert.ToDouble(nRow[j.ToString()]) / Convert.ToDouble(dr[0]["6"]);
