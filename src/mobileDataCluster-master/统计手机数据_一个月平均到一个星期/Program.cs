@@ -235,7 +235,7 @@ namespace 统计手机数据_一个月平均到一个星期
             //写出列名称
             for (int i = 0; i < dt.Columns.Count; i++)
             {
-                data += dt.Columns[i].ColumnName.ToString();
+                data += dt.Columns[i].ColumnName;
                 if (i < dt.Columns.Count - 1)
                 {
                     data += ",";
